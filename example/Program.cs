@@ -1,5 +1,5 @@
 // Plays the Forguncy server's part: runs a page's command list against the in-memory stand-in server and
-// prints what each command gave back, then the server's state.
+// prints what each command gave back, then the server's state and tables.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -14,6 +14,7 @@ namespace Example
     class State
     {
         public InMemoryUserService Server { get; set; } = new InMemoryUserService();
+        public Dictionary<string, List<Dictionary<string, object>>> Tables { get; set; } = new Dictionary<string, List<Dictionary<string, object>>>();
         public List<Command> Commands { get; set; } = new List<Command>();
     }
 
@@ -23,7 +24,7 @@ namespace Example
         {
             var settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.Auto };
             var state = JsonConvert.DeserializeObject<State>(File.ReadAllText(args[0]), settings);
-            var context = new InMemoryServerContext(state.Server);
+            var context = new InMemoryServerContext(state.Server, new InMemoryDataAccess(state.Tables));
 
             foreach (var command in state.Commands)
             {
@@ -40,7 +41,7 @@ namespace Example
                 Console.WriteLine($"{command}: {result}");
             }
 
-            Console.WriteLine(JsonConvert.SerializeObject(new { state.Server, SignedIn = context.Context }, Formatting.Indented, new StringEnumConverter()));
+            Console.WriteLine(JsonConvert.SerializeObject(new { state.Server, SignedIn = context.Context, state.Tables }, Formatting.Indented, new StringEnumConverter()));
         }
     }
 }
