@@ -71,9 +71,13 @@ namespace UserManagementCommands.Tests
             Assert.Null(Request.UserName);
         }
 
-        [Fact]
-        public async Task AddUserCreatesTheUserWithExtendedProperties()
+        [Theory]
+        [InlineData(AuthMode.Normal, "Bob", "secret", "b@x")]
+        [InlineData(AuthMode.Windows, "", "", "")] // only the user name and the extended properties are read
+        public async Task AddUserCreatesTheUserWithExtendedProperties(AuthMode mode, string fullName, string password, string email)
         {
+            _server.AuthenticationMode = mode;
+
             await Run(new AddUserCommand
             {
                 UserName = "bob", FullName = "Bob", Password = "secret", Email = "b@x",
@@ -81,7 +85,7 @@ namespace UserManagementCommands.Tests
             });
 
             var bob = _server.Users["bob"];
-            Assert.Equal(new[] { "Bob", "secret", "b@x", "123" }, new[] { bob.FullName, bob.Password, bob.Email, bob.ExtendedProperties["Phone"] });
+            Assert.Equal(new[] { fullName, password, email, "123" }, new[] { bob.FullName, bob.Password, bob.Email, bob.ExtendedProperties["Phone"] });
         }
 
         [Fact]
@@ -96,21 +100,6 @@ namespace UserManagementCommands.Tests
             Assert.Equal(500, result.ErrCode);
             Assert.Contains("Phone", result.Message);
             Assert.False(_server.Users.ContainsKey("bob"));
-        }
-
-        [Fact]
-        public async Task AddUserUnderWindowsAuthenticationReadsOnlyNameAndExtendedProperties()
-        {
-            _server.AuthenticationMode = AuthMode.Windows;
-
-            await Run(new AddUserCommand
-            {
-                UserName = "bob", FullName = "Bob", Password = "secret", Email = "b@x",
-                ExtendedProperties = { new ExtendedProperty { Name = "Phone", Value = "123" } }
-            });
-
-            var bob = _server.Users["bob"];
-            Assert.Equal(new[] { "", "", "", "123" }, new[] { bob.FullName, bob.Password, bob.Email, bob.ExtendedProperties["Phone"] });
         }
 
         [Fact]
