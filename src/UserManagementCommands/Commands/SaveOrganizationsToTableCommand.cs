@@ -135,8 +135,7 @@ namespace UserManagementCommands.Commands
             var organizationInfosDic = new Dictionary<string, OrganizationInfo>();
             BuildOrgInfoDic(serverOrgInfos, organizationInfosDic);
 
-            var taskItem = await (Task<List<Dictionary<object, object>>>)dataAccess.GetTableDataAsync(OrganizationTableName, GetBindingInfoOfOrgTable());
-            var orgTable = (List<Dictionary<object, object>>)taskItem;
+            var orgTable = await dataAccess.GetTableDataAsync(OrganizationTableName, GetBindingInfoOfOrgTable());
             var dbOrgInfoDic = GetCacheOrgTableDic(orgTable);
             var orgTableUpdateInfo = GetOrgUpdateInfo(dbOrgInfoDic, organizationInfosDic);
             if (dbOrgInfoDic.Count != orgTable.Count)
@@ -144,8 +143,7 @@ namespace UserManagementCommands.Commands
                 orgTableUpdateInfo.HasEmptyRow = true;
             }
 
-            var taskItem2 = await (Task<List<Dictionary<object, object>>>)dataAccess.GetTableDataAsync(OrganizationMemberTableName, GetBindingInfoOfOrgMemberTable());
-            var orgMemberTable = (List<Dictionary<object, object>>)taskItem2;
+            var orgMemberTable = await dataAccess.GetTableDataAsync(OrganizationMemberTableName, GetBindingInfoOfOrgMemberTable());
             var dbMemberInfoDic = GetCacheOrgMemberTableDic(orgMemberTable);
             var serverMemberInfoDic = GetServerOrgMemberDic(organizationInfosDic);
             var memberTableUpdateInfo = GetMemberUpdateInfo(dbMemberInfoDic, serverMemberInfoDic);
