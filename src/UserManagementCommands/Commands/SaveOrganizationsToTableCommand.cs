@@ -290,19 +290,19 @@ namespace UserManagementCommands.Commands
                 foreach (var organizationInfo in tree)
                 {
                     //在这构成完整的Path Like Orgnization_1/Orgnization_1_1
-                    var organizationNameInfo = organizationInfo.Name;
+                    var organizationPath = organizationInfo.Name;
                     if (!string.IsNullOrEmpty(parentPath))
                     {
-                        organizationNameInfo = parentPath + pathSeparator + organizationNameInfo;
+                        organizationPath = parentPath + pathSeparator + organizationPath;
                     }
 
                     result.Add(new OrganizationInfo
                     {
                         OrganizationLevelName = organizationInfo.OrganizationLevelName,
                         OrganizationName = organizationInfo.Name,
-                        OrganizationPath = organizationNameInfo,
+                        OrganizationPath = organizationPath,
                         ParentOrganizationPath = parentPath,
-                        SubOrganizations = ConvertToOrganizationInfoList(organizationInfo.SubOrganizations, organizationNameInfo),
+                        SubOrganizations = ConvertToOrganizationInfoList(organizationInfo.SubOrganizations, organizationPath),
                         Members = organizationInfo.OrganizationMembers.Select(i => new OrganizationMemberInfo(){IsLeader = i.IsLeader,OrganizationRole = i.OrganizationRole,UserName = i.UserName}).ToList()
                     });
                 }
@@ -436,12 +436,12 @@ namespace UserManagementCommands.Commands
             Dictionary<string, MemberInfo> dbInfos,
             Dictionary<string, MemberInfo> serverInfos)
         {
-            var Result = new UpdateMembersInfo();
+            var result = new UpdateMembersInfo();
             foreach (var kv in dbInfos) //删除
             {
                 if (!serverInfos.ContainsKey(kv.Key))
                 {
-                    Result.DeleteItems.Add(kv.Key);
+                    result.DeleteItems.Add(kv.Key);
                 }
                 else
                 {
@@ -449,7 +449,7 @@ namespace UserManagementCommands.Commands
                     if (serverInfo.IsLeader != kv.Value.IsLeader ||
                         serverInfo.Role != kv.Value.Role)
                     {
-                        Result.UpdateItems.Add(serverInfo);
+                        result.UpdateItems.Add(serverInfo);
                     }
                 }
             }
@@ -458,23 +458,23 @@ namespace UserManagementCommands.Commands
             {
                 if (!dbInfos.ContainsKey(kv.Key))
                 {
-                    Result.NewItems.Add(kv.Value);
+                    result.NewItems.Add(kv.Value);
                 }
             }
 
-            return Result;
+            return result;
         }
 
         private UpdateOrgsInfo GetOrgUpdateInfo(
             Dictionary<string, OrganizationInfo> dbInfos,
             Dictionary<string, OrganizationInfo> serverInfos)
         {
-            var Result = new UpdateOrgsInfo();
+            var result = new UpdateOrgsInfo();
             foreach (var kv in dbInfos) //删除
             {
                 if (!serverInfos.ContainsKey(kv.Key))
                 {
-                    Result.DeleteItems.Add(kv.Key);
+                    result.DeleteItems.Add(kv.Key);
                 }
                 else
                 {
@@ -483,7 +483,7 @@ namespace UserManagementCommands.Commands
                         serverInfo.OrganizationName != kv.Value.OrganizationName ||
                         serverInfo.ParentOrganizationPath != kv.Value.ParentOrganizationPath)
                     {
-                        Result.UpdateItems.Add(serverInfo);
+                        result.UpdateItems.Add(serverInfo);
                     }
                 }
             }
@@ -492,11 +492,11 @@ namespace UserManagementCommands.Commands
             {
                 if (!dbInfos.ContainsKey(kv.Key))
                 {
-                    Result.NewItems.Add(kv.Value);
+                    result.NewItems.Add(kv.Value);
                 }
             }
 
-            return Result;
+            return result;
         }
 
         private class UpdateMembersInfo
