@@ -48,14 +48,14 @@ namespace UserManagementCommands.Commands
 
             var organizationRole = dataContext.EvaluateFormula(OrganizationRole) as string;
 
-            var organizationMembers = new OrganizationMember()
+            var organizationMember = new OrganizationMember()
             {
                 IsLeader = isLeader,
                 OrganizationRole = organizationRole,
                 UserName = userName
             };
 
-            await dataContext.UserInfos.AddUsersToOrganizationAsync(path, new[]{ organizationMembers});
+            await dataContext.UserInfos.AddUsersToOrganizationAsync(path, new[]{ organizationMember});
             return new ExecuteResult();
         }
 

@@ -14,7 +14,7 @@ namespace UserManagementCommands.Editors
 
         private string _organizationTableName;
 
-        private string _OrganizationNameColumn;
+        private string _organizationNameColumn;
 
         private string _organizationPathColumn;
 
@@ -102,12 +102,12 @@ namespace UserManagementCommands.Editors
 
         public string OrganizationNameColumn
         {
-            get => _OrganizationNameColumn;
+            get => _organizationNameColumn;
             set
             {
-                if (_OrganizationNameColumn != value)
+                if (_organizationNameColumn != value)
                 {
-                    _OrganizationNameColumn = value;
+                    _organizationNameColumn = value;
                     OnPropertyChanged("OrganizationNameColumn");
                 }
             }
