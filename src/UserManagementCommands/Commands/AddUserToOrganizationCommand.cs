@@ -9,27 +9,27 @@ using GrapeCity.Forguncy.ServerApi;
 namespace UserManagementCommands.Commands
 {
     [Icon("pack://application:,,,/UserManagementCommands;component/Resources/Add user to organization.png")]
-    [ResourcesCategory("Command_Category_UserManagement")]
+    [ResourcesCategory(nameof(Resources.Command_Category_UserManagement))]
     [OrderWeight(900)]
     public class AddUserToOrganizationCommand : UserServiceCommandBaseAsync
     {
         [FormulaProperty]
         [Required]
-        [ResourcesDisplayName("UserManagementCommandsCommand_UserName")]
+        [ResourcesDisplayName(nameof(Resources.UserManagementCommandsCommand_UserName))]
         public object UserName { get; set; }
 
         [FormulaProperty]
         [Required]
-        [ResourcesDisplayName("UserManagementCommandsCommand_OrganizationPath")]
+        [ResourcesDisplayName(nameof(Resources.UserManagementCommandsCommand_OrganizationPath))]
         public object OrganizationPath { get; set; }
 
         [FormulaProperty]
-        [ResourcesDisplayName("UserManagementCommandsCommand_IsLeader")]
+        [ResourcesDisplayName(nameof(Resources.UserManagementCommandsCommand_IsLeader))]
         public object IsLeader { get; set; }
 
 
         [FormulaProperty]
-        [ResourcesDisplayName("UserManagementCommandsCommand_OrganizationRole")]
+        [ResourcesDisplayName(nameof(Resources.UserManagementCommandsCommand_OrganizationRole))]
         public object OrganizationRole { get; set; }
 
         protected override async Task<ExecuteResult> ExecuteAsync(IServerCommandExecuteContext dataContext, UserManagerHelper helper)

@@ -8,18 +8,18 @@ using GrapeCity.Forguncy.ServerApi;
 namespace UserManagementCommands.Commands
 {
     [Icon("pack://application:,,,/UserManagementCommands;component/Resources/Remove user from the organization.png")]
-    [ResourcesCategory("Command_Category_UserManagement")]
+    [ResourcesCategory(nameof(Resources.Command_Category_UserManagement))]
     [OrderWeight(1000)]
     public class RemoveUserFromOrganizationCommand : UserServiceCommandBaseAsync
     {
         [FormulaProperty]
         [Required]
-        [ResourcesDisplayName("UserManagementCommandsCommand_UserName")]
+        [ResourcesDisplayName(nameof(Resources.UserManagementCommandsCommand_UserName))]
         public object UserName { get; set; }
 
         [FormulaProperty]
         [Required]
-        [ResourcesDisplayName("UserManagementCommandsCommand_OrganizationPath")]
+        [ResourcesDisplayName(nameof(Resources.UserManagementCommandsCommand_OrganizationPath))]
         public object OrganizationPath { get; set; }
 
         protected override async Task<ExecuteResult> ExecuteAsync(IServerCommandExecuteContext dataContext, UserManagerHelper helper)

@@ -14,7 +14,7 @@ namespace UserManagementCommands.Commands
 {
     [System.ComponentModel.Designer("UserManagementCommands.Commands.SaveOrganizationsToTableCommandDesigner, UserManagementCommands")]
     [Icon("pack://application:,,,/UserManagementCommands;component/Resources/SaveOrganizationToTable.png")]
-    [ResourcesCategory("Command_Category_UserManagement")]
+    [ResourcesCategory(nameof(Resources.Command_Category_UserManagement))]
     [OrderWeight(1100)]
     public class SaveOrganizationsToTableCommand : UserServiceAsyncCommandBase, IReferenceTable
     {

@@ -13,7 +13,7 @@ namespace UserManagementCommands.Commands
     public class UpdateUserCommand : UserServiceCommandBaseAsync
     {
         [FormulaProperty]
-        [ResourcesDisplayName("UserManagementCommandsCommand_UserName")]
+        [ResourcesDisplayName(nameof(Resources.UserManagementCommandsCommand_UserName))]
         [Required]
         public object UserName { get; set; }
 
